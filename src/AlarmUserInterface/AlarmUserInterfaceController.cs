@@ -16,7 +16,6 @@ using Torrimex.Obdatra.Common.UI;
 using Torrimex.Obdatra.UI;
 using Torrimex.Obdatra.AlarmManagement;
 using Torrimex.Obdatra.ModelServer;
-using Torrimex.Obdatra.NSTraceListener;
 using Torrimex.Toolkit.LanguageTranslation;
 using Torrimex.Toolkit.Collections;
 using Torrimex.Toolkit.ExceptionManagement;

@@ -17,7 +17,6 @@ using Torrimex.Obdatra.Data.GlobalData;
 using Torrimex.Obdatra.EventMediator;
 using Torrimex.Obdatra.EventMediatorInterface;
 using Torrimex.Obdatra.DataCaching;
-using Torrimex.Obdatra.TraceMessaging;
 using Torrimex.Obdatra.ClientChannelHandling;
 using Torrimex.Obdatra.ClientChannels;
 using Torrimex.Obdatra.SharedLocalModules;

@@ -1,6 +1,7 @@
 // STAND-INS for the radar, AIS and anchor modules of the navigation client, which are not here.
 // They keep the settings they are given; the anchor handler publishes the anchor events.
 using System;
+using Torrimex.Obdatra.Common.UnitConversion;
 using Torrimex.Obdatra.EventMediator;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
 using Torrimex.Obdatra.VoyageControl;
@@ -45,12 +46,18 @@ namespace Torrimex.Obdatra.SharedLocalModules
 		/// </summary>
 		public Guid AnchorID { get; private set; }
 
+		/// <summary>
+		/// The radius of the anchor zone in the invariant unit (nautical miles).
+		/// </summary>
 		public double Radius { get; private set; }
 
+		/// <summary>
+		/// Drops an anchor zone of that radius, given in the user's DistanceSmall unit.
+		/// </summary>
 		public void AnchorPointCreate(double radius)
 		{
 			AnchorID = Guid.NewGuid();
-			Radius = radius;
+			Radius = NauticalFormatProvider.Instance.GetUnitInfo("DistanceSmall").ConvertToInvariant(radius);
 			EventMediatorFacade.Publish(new AnchorEventArgs(AnchorID, AnchorEventEnum.AnchorDropped));
 		}
 

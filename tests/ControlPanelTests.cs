@@ -109,7 +109,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface.Tests
 			Assert.False(GlobalProperties.Instance.AISProximityAlarmOn);
 			Assert.Equal(new[] { "Acknowledged" }, LogStates("AIS.Proximity"));
 
-			SharedModuleManager.AnchorHandler.AnchorPointCreate(0.05);
+			SharedModuleManager.AnchorHandler.AnchorPointCreate(93);
 			Config("Anchor")["AlarmOn"] = "Y";
 			Trigger("Anchor");
 			Assert.Equal("Set Alarm Off", PanelButton("btnSwitchOff").Text);

@@ -115,6 +115,12 @@ namespace Torrimex.Obdatra.Common.UI
 			LayoutRows();
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			DeleteAllRows();
+			base.Dispose(disposing);
+		}
+
 		private void InsertRow(int index, GridRow row)
 		{
 			_rows.Insert(index, row);

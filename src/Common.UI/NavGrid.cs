@@ -117,7 +117,10 @@ namespace Torrimex.Obdatra.Common.UI
 
 		protected override void Dispose(bool disposing)
 		{
-			DeleteAllRows();
+			if (disposing)
+			{
+				DeleteAllRows();
+			}
 			base.Dispose(disposing);
 		}
 

@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using Torrimex.Obdatra.Alarm.Common;
 using Torrimex.Obdatra.HardwareServiceInterface;
 using Torrimex.Obdatra.SetupProperties;
@@ -56,6 +59,26 @@ namespace Torrimex.Obdatra.AlarmUserInterface.Tests
 		}
 
 		[Fact]
+		public void AnAlarmRaisedOnThePanelFromAnotherThreadIsShownByTheUIThread()
+		{
+			StartHost();
+			Trigger("Radar.GuardZone1");
+			SynchronizationContext workerContext = null;
+			Thread worker = new Thread(() =>
+			{
+				Controller.ControlPanel.DoAlarmStateChange("Vessel.Heading.Limits", State.Triggered, AlarmLevel.Red, "Heading {0}",
+					new[] { "350" }, "deg", AttributeSetting.Yes);
+				workerContext = SynchronizationContext.Current;
+			});
+			worker.Start();
+
+			Assert.True(WaitFor(() => !worker.IsAlive));
+			// Making a control on a thread gives that thread a Windows Forms context: none means the label was made on the UI thread
+			Assert.Null(workerContext);
+			Assert.Equal("Heading 350 (deg)", Labels[0].AlarmMessage);
+		}
+
+		[Fact]
 		public void AcknowledgeClearsTheAlarmThroughTheModelServerAndHidesTheEmptyPanel()
 		{
 			StartHost();
@@ -75,6 +98,22 @@ namespace Torrimex.Obdatra.AlarmUserInterface.Tests
 			Assert.False(Controller.ControlPanelFormVisible);
 			Assert.False(Icons.HasAlarms);
 			Assert.False(Icons.Visible);
+		}
+
+		[Fact]
+		public void TheHostsKeyHandlerSetAfterStartGetsTheKeysOfThePanelAndTheIcons()
+		{
+			StartHost();
+			Trigger("Radar.GuardZone1");
+			Trigger("Vessel.Heading.Limits");
+			Controller.KeyDown = (sender, e) => Controller.ControlPanel.HandleTickKey();
+			MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+
+			onKeyDown.Invoke(Controller.ControlPanel, new object[] { new KeyEventArgs(Keys.Enter) });
+			onKeyDown.Invoke(Icons, new object[] { new KeyEventArgs(Keys.Enter) });
+
+			Assert.Equal(new[] { "Acknowledged" }, LogStates("Radar.GuardZone1"));
+			Assert.Equal(new[] { "Acknowledged" }, LogStates("Vessel.Heading.Limits"));
 		}
 
 		[Fact]

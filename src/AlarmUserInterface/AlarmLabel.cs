@@ -175,7 +175,12 @@ namespace Torrimex.Obdatra.AlarmUserInterface
                 {
                     if (icon != null)
                     {
+                        Image oldImage = this.pbIcon.Image;
                         this.pbIcon.Image = new Bitmap(icon, this.pbIcon.Size);
+                        if (oldImage != null)
+                        {
+                            oldImage.Dispose();
+                        }
                     }
                 }
             }

@@ -189,6 +189,10 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			TraceLogFilter.WriteLine(System.Diagnostics.TraceLevel.Verbose, 
 				"AlarmUserInterfaceController::Shutdown");
 
+			foreach (RaisedAlarm alarm in _currentRaisedAlarms.Values)
+			{
+				alarm.DisposeTimer();
+			}
 			_currentRaisedAlarms.Clear();
 			DoStopCheck();
 			StopMainTimer();
@@ -200,7 +204,15 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		public KeyEventHandler KeyDown
 		{
 			get { return _keyDown; }
-			set { _keyDown = value; }
+			set
+			{
+				// The forms are created in the constructor, so the handler is attached here
+				_controlPanelForm.KeyDown -= _keyDown;
+				_iconDisplayForm.KeyDown -= _keyDown;
+				_keyDown = value;
+				_controlPanelForm.KeyDown += _keyDown;
+				_iconDisplayForm.KeyDown += _keyDown;
+			}
 		}
 
 	
@@ -668,7 +680,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 				//Unregister for events
 				_logForm.ReturnClicked -= new EventHandler(_logForm_ReturnClicked);
-				_logForm.AlarmAcknowledged -= new AlarmAcknowledgeEventHandler(AlarmAcknowledged);
+				_logForm.AlarmAcknowledged -= new AlarmAcknowledgeEventHandler(_logForm_AlarmAcknowledged);
 				_logForm.AlarmsAcknowledgeAll -= new EventHandler(_logForm_AlarmsAcknowledgeAll);
 				_logForm.EditAlarmStarted -= new EventHandler(_logForm_EditAlarmStarted);
 				_logForm.EditAlarmEnded -= new EventHandler(_logForm_EditAlarmEnded);
@@ -700,6 +712,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				{
 					TraceLogFilter.WriteLine(System.Diagnostics.TraceLevel.Verbose,
 						"Not adding alarm, already present :" + alarm.AlarmID);
+					alarm.DisposeTimer();
 				}
 				else
 				{

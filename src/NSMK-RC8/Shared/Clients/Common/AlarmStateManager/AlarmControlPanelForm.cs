@@ -359,13 +359,16 @@ namespace Torrimex.Obdatra.AlarmUserInterface
                     AddRemoveControll remove = delegate (Control ctl)
                     {
                         pnlMessageBackground.Controls.Remove(ctl);
+                        DisposeAlarmLabel(ctl);
                         ResetHighestPriorityAlarmLabel();
                     };
                     Invoke(remove, GetAlarmLabel(alarmID));
                 }
                 else
                 {
-                    pnlMessageBackground.Controls.Remove(GetAlarmLabel(alarmID));
+                    Control alarmLabel = GetAlarmLabel(alarmID);
+                    pnlMessageBackground.Controls.Remove(alarmLabel);
+                    DisposeAlarmLabel(alarmLabel);
                     ResetHighestPriorityAlarmLabel();
                 }
             }
@@ -380,7 +383,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
             if (this.InvokeRequired)
             {
                 DoAlarmStateChangeDel threadSafeCint = new DoAlarmStateChangeDel(CallDoAlarmStateChange);
-                threadSafeCint(alarmID, state, alarmLevel, message, alarmValues, alarmUnits, userSettable);
+                Invoke(threadSafeCint, alarmID, state, alarmLevel, message, alarmValues, alarmUnits, userSettable);
                 return;
             }
             CallDoAlarmStateChange(alarmID, state, alarmLevel, message, alarmValues, alarmUnits, userSettable);
@@ -411,6 +414,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
             if (pnlMessageBackground.Controls.Count == 0)
             {
                 // No alarm controls to find
+                _topAlarmLabel = null;
                 return;
             }
             _topAlarmLabel = pnlMessageBackground.Controls[0] as AlarmLabel;
@@ -514,6 +518,11 @@ namespace Torrimex.Obdatra.AlarmUserInterface
         /// </summary>
         private void AcknowledgeAlarm()
         {
+            if (_topAlarmLabel == null)
+            {
+                // No alarm shown to acknowledge
+                return;
+            }
             string alarmId = _topAlarmLabel.AlarmID;
             RemoveAlarmLabel();
             ResetHighestPriorityAlarmLabel();
@@ -536,6 +545,18 @@ namespace Torrimex.Obdatra.AlarmUserInterface
         private void RemoveAlarmLabel()
         {
             pnlMessageBackground.Controls.Remove(_topAlarmLabel);
+            DisposeAlarmLabel(_topAlarmLabel);
+        }
+
+        /// <summary>
+        /// Dispose a removed alarm label, if there was one
+        /// </summary>
+        private void DisposeAlarmLabel(Control alarmLabel)
+        {
+            if (alarmLabel != null)
+            {
+                alarmLabel.Dispose();
+            }
         }
 
         /// <summary>

@@ -249,7 +249,9 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 		public void Dispose()
 		{
+			this.ContinuousAudibleAlarmOn = false;
 			this.StopBeeper();
+			this.StopExternalAlarm();
 
 			if (_NonContinuousAlarmTimer != null)
 			{

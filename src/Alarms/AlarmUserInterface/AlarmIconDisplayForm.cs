@@ -195,7 +195,16 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		{
 			lock (this._lock)
 			{
+				Bitmap alarmIcon = (Bitmap)this._icons[alarmID];
 				this._icons.Remove(alarmID);
+				if (alarmIcon != this._defaultIcon)
+				{
+					if (this.BackgroundImage == alarmIcon)
+					{
+						this.BackgroundImage = null;
+					}
+					alarmIcon.Dispose();
+				}
 			}
 		}
 
@@ -210,6 +219,14 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				{
 					components.Dispose();
 				}
+				foreach (Bitmap alarmIcon in this._icons.Values)
+				{
+					if (alarmIcon != this._defaultIcon)
+					{
+						alarmIcon.Dispose();
+					}
+				}
+				this._defaultIcon.Dispose();
 			}
 			base.Dispose( disposing );
 		}

@@ -171,6 +171,8 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 					components.Dispose();
 				}
 
+				_reloadTimer.Dispose();
+
 				if(_AlarmKeyPad != null)
 				{
 				    _AlarmKeyPad.Close();
@@ -527,11 +529,11 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				_AlarmSetupDialog = new Torrimex.Obdatra.Common.UI.NavScrollingGridDialog("AlarmSetupDialog");
 				
 				_AlarmSetupDialog.Location		= _currentTheme.GetLocation( ThemeLocation.DialogArea );
-				((NavDialog)_AlarmSetupDialog).DialogTitle	= translatedTitle;
 				((NavDialog)_AlarmSetupDialog).DialogMenu   = _DialogMenuController.GetMenu( SystemMenu.AlarmSetup, GetAlarmSetupMenuDelegates() );
 				InitialiseAlarmSetupDialog(_FilterString);
 				((NavDialog)_AlarmSetupDialog).CurrentTheme		= _currentTheme;
 			}
+			((NavDialog)_AlarmSetupDialog).DialogTitle	= translatedTitle;
 
 			// Clear the dialog ready to drop in the new settings
 
@@ -574,6 +576,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 				}
 				_AlarmSetupDialog.GridScrollToTop();
+				_AlarmSetupDialog.GridRowSelected -= new Torrimex.Obdatra.Common.UI.GridRowClickedEventHandler(_AlarmSetupDialog_GridRowSelected);
 				_AlarmSetupDialog.GridRowSelected += new Torrimex.Obdatra.Common.UI.GridRowClickedEventHandler(_AlarmSetupDialog_GridRowSelected);	
 			}
 	
@@ -942,7 +945,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				break;
 			}
     
-            if (selection != null && _AlarmSetupDialog != null)
+            if (selection != null && _AlarmSetupDialog != null && _CurrentlySelectedAlarmID == "Anchor")
             {    
 				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn", selection);
 									
@@ -1774,6 +1777,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			catch(Exception dataEx) 
 			{
 				// Something has gone wrong
+				_grid.ResumeLayout();
 				string[] gridErrRow = new string[] {DateTime.Now.ToString(),"Log load error", dataEx.Message, "", "" };
 				_grid.AddRowAt("error",gridErrRow,0);
 			}

@@ -187,6 +187,19 @@ namespace Torrimex.Obdatra.AlarmUserInterface
         }
 
         /// <summary>
+        /// Release the icon image with the label
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            Image icon = this.pbIcon.Image;
+            base.Dispose(disposing);
+            if (disposing && icon != null)
+            {
+                icon.Dispose();
+            }
+        }
+
+        /// <summary>
         /// Apply the current theme
         /// </summary>
         private void RefreshTheme()

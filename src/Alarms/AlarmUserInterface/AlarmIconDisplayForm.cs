@@ -93,7 +93,10 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 					try
 					{
-						alarmIcon = new Bitmap(Torrimex.Obdatra.Common.ImageLoader.IL.GetBitmap(_iconPathBase + ".AlarmIcons." + iconId + ".jpg"), this.Size);
+						using (Bitmap loadedIcon = Torrimex.Obdatra.Common.ImageLoader.IL.GetBitmap(_iconPathBase + ".AlarmIcons." + iconId + ".jpg"))
+						{
+							alarmIcon = new Bitmap(loadedIcon, this.Size);
+						}
 					}
 					catch
 					{

@@ -3,15 +3,12 @@ using System;
 namespace Torrimex.Obdatra.Alarm.Common
 {
 	/// <summary>
-	/// The state of an alarm. Raised and On are other names of Triggered, Off of Acknowledged.
+	/// The state of an alarm.
 	/// </summary>
 	public enum State
 	{
 		Triggered,
-		Acknowledged,
-		Raised = Triggered,
-		On = Triggered,
-		Off = Acknowledged
+		Acknowledged
 	}
 
 	/// <summary>
@@ -37,14 +34,13 @@ namespace Torrimex.Obdatra.Alarm.Common
 	}
 
 	/// <summary>
-	/// How an alarm sounds. Not_Continuous is the stored "Once".
+	/// How an alarm sounds.
 	/// </summary>
 	public enum Audible
 	{
 		None,
 		Once,
-		Continuous,
-		Not_Continuous = Once
+		Continuous
 	}
 
 	/// <summary>

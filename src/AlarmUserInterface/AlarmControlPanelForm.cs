@@ -318,7 +318,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
         /// </summary>
         private void CallDoAlarmStateChange(string alarmID, State state, AlarmLevel alarmLevel, string message, string[] alarmValues, string alarmUnits, AttributeSetting userSettable)
         {
-            if (state == State.Raised)
+            if (state == State.Triggered)
             {
                 // Check that an alarm label does not already exist with the same ID
                 if (GetAlarmLabel(alarmID) == null)

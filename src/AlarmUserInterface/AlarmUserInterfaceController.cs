@@ -533,7 +533,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 						alarmLevel, audible, state, message, alarmValues,
 						alarmUnits, userSettable);
 					AddAlarm(raisedItem);
-					if (audible == Audible.Not_Continuous)
+					if (audible == Audible.Once)
 					{
 						_AlarmBeeper.StartNonContinuousAlarm();
 					}

@@ -83,7 +83,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 		public void DoAlarmStateChange(string alarmID, State state)
 		{
-			if (state == State.On)
+			if (state == State.Triggered)
 			{
 				if (!this._icons.Contains(alarmID))
 				{
@@ -114,7 +114,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 				}
 			}
-			else if(state == State.Off && this._icons.Contains(alarmID))
+			else if(state == State.Acknowledged && this._icons.Contains(alarmID))
 			{
 				this.RemoveIcon(alarmID);
 

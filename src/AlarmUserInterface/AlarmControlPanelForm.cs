@@ -431,13 +431,13 @@ namespace Torrimex.Obdatra.AlarmUserInterface
             }
 
             // Find oldest alarm with same priority
-            AlarmLevel alS = _topAlarmLabel.AlarmLevel;
+            AlarmLevel topAlarmLevel = _topAlarmLabel.AlarmLevel;
 
             for (int alarmIndex = 0; alarmIndex < pnlMessageBackground.Controls.Count; alarmIndex++)
             {
                 AlarmLabel alarmLabel = pnlMessageBackground.Controls[alarmIndex] as AlarmLabel;
 
-                if ((alarmLabel.AlarmLevel == alS) &&
+                if ((alarmLabel.AlarmLevel == topAlarmLevel) &&
                      alarmLabel.TimeRaised < _topAlarmLabel.TimeRaised)
                 {
                     _topAlarmLabel = alarmLabel;

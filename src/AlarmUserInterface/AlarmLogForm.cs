@@ -432,12 +432,12 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		#region DoShow()
 		private void DoShow(object sender, MultiChangedEventArgs e)
 		{
-			MultiButton mb = (MultiButton) sender;
+			MultiButton showButton = (MultiButton) sender;
 			string newState= e.EventTemplate.DomainData;
 			
 			if (newState != _currentFilter.ToString()) 
 			{
-				mb.AdditionalButtonText = LT.Get(newState);
+				showButton.AdditionalButtonText = LT.Get(newState);
 				_currentFilter = (AlarmLogFilter)Enum.Parse(typeof(AlarmLogFilter), newState);
 				_reloadTimer.Stop();
 				disallowReload = false;
@@ -542,7 +542,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			_UserSettableAlarms = new DataView((System.Data.DataTable)_AlarmConfiguration.Alarm,_FilterString, "AlarmName ASC", DataViewRowState.CurrentRows);
 			if( _UserSettableAlarms != null)
 			{
-				ClientChannelHandler clch = ClientChannelHandler.Instance;
+				ClientChannelHandler channelHandler = ClientChannelHandler.Instance;
 
 
 				foreach(DataRowView alarm in _UserSettableAlarms)
@@ -560,8 +560,8 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 					string channelID = alarm["ChannelID"].ToString();
 					string unit = string.Empty;	
 
-					if (channelID != "NA" && clch.ClientChannels[channelID] != null)
-						unit = clch.ClientChannels[channelID].ChannelUnitInfo.CurrentDisplayUnit;
+					if (channelID != "NA" && channelHandler.ClientChannels[channelID] != null)
+						unit = channelHandler.ClientChannels[channelID].ChannelUnitInfo.CurrentDisplayUnit;
 
 					// workout a measurement type for the extra settings
 					if (alarmID == "Anchor" || alarmID == "Nav.Waypoint.Next.XTE")
@@ -972,13 +972,13 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				if (upper.HasValue)
 				{
 					// update settings
-					AnchorHandler ah = SharedModuleManager.AnchorHandler;
+					AnchorHandler anchorHandler = SharedModuleManager.AnchorHandler;
 					UpdateAlarmConfigurationDataSet("InvariantUpperLimit", upper);
 				
 					// if it is actively in use, update the setting..
-					if (ah.AnchorID != Guid.Empty)
+					if (anchorHandler.AnchorID != Guid.Empty)
 					{
-						ah.SetAnchorZone(ah.AnchorID, upper.Value);
+						anchorHandler.SetAnchorZone(anchorHandler.AnchorID, upper.Value);
 					}
 				}
 			}
@@ -1094,10 +1094,10 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 
 			MultiButton  setMultiButton			= (MultiButton)sender;
-			string ud							= e.EventTemplate.DomainData;
-			bool up								= ud.StartsWith("UP|");
-			ud									= ud.Substring(ud.IndexOf('|') + 1);
-			int upDown							= int.Parse(ud);
+			string stepData						= e.EventTemplate.DomainData;
+			bool up								= stepData.StartsWith("UP|");
+			stepData							= stepData.Substring(stepData.IndexOf('|') + 1);
+			int upDown							= int.Parse(stepData);
 
 			if(IsAngle())
 			{
@@ -1196,10 +1196,10 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 
 			MultiButton  setMultiButton			= (MultiButton)sender;
-			string ud							= e.EventTemplate.DomainData;
-			bool up								= ud.StartsWith("UP|");
-			ud									= ud.Substring(ud.IndexOf('|') + 1);
-			int upDown							= int.Parse(ud);
+			string stepData						= e.EventTemplate.DomainData;
+			bool up								= stepData.StartsWith("UP|");
+			stepData							= stepData.Substring(stepData.IndexOf('|') + 1);
+			int upDown							= int.Parse(stepData);
 
 			if(IsAngle())
 			{
@@ -1754,10 +1754,10 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 						string idCombination	= dataview[index]["AlarmID"].ToString();
 
-						string[] idParm	        = dataview[index]["AlarmValues"].ToString().Split('|');
-						if (Torrimex.Obdatra.Alarm.Common.AlarmDynamicList.IsDynamic(idCombination) && idParm.Length > 0)
+						string[] alarmValues	= dataview[index]["AlarmValues"].ToString().Split('|');
+						if (Torrimex.Obdatra.Alarm.Common.AlarmDynamicList.IsDynamic(idCombination) && alarmValues.Length > 0)
 						{
-							idCombination	+= idParm[0];
+							idCombination	+= alarmValues[0];
 						}
 						string rowCode		    = idCombination + "_" + dataview[index]["AlarmEventID"].ToString();
 

@@ -529,17 +529,17 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				_AlarmSetupDialog = new Torrimex.Obdatra.Common.UI.NavScrollingGridDialog("AlarmSetupDialog");
 				
 				_AlarmSetupDialog.Location		= _currentTheme.GetLocation( ThemeLocation.DialogArea );
-				((NavDialog)_AlarmSetupDialog).DialogMenu   = _DialogMenuController.GetMenu( SystemMenu.AlarmSetup, GetAlarmSetupMenuDelegates() );
+				_AlarmSetupDialog.DialogMenu   = _DialogMenuController.GetMenu( SystemMenu.AlarmSetup, GetAlarmSetupMenuDelegates() );
 				InitialiseAlarmSetupDialog(_FilterString);
-				((NavDialog)_AlarmSetupDialog).CurrentTheme		= _currentTheme;
+				_AlarmSetupDialog.CurrentTheme		= _currentTheme;
 			}
-			((NavDialog)_AlarmSetupDialog).DialogTitle	= translatedTitle;
+			_AlarmSetupDialog.DialogTitle	= translatedTitle;
 
 			// Clear the dialog ready to drop in the new settings
 
 			_AlarmSetupDialog.GridDeleteAllRows();
 			_AlarmConfiguration = DataCache.Instance.GetDataSet(typeof(AlarmConfiguration), true) as AlarmConfiguration;
-			_UserSettableAlarms = new DataView((System.Data.DataTable)_AlarmConfiguration.Alarm,_FilterString, "AlarmName ASC", DataViewRowState.CurrentRows);
+			_UserSettableAlarms = new DataView(_AlarmConfiguration.Alarm,_FilterString, "AlarmName ASC", DataViewRowState.CurrentRows);
 			if( _UserSettableAlarms != null)
 			{
 				ClientChannelHandler channelHandler = ClientChannelHandler.Instance;
@@ -593,37 +593,37 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 		private void InitialiseAlarmSetupDialogMenuButtons()
 		{
-			MultiButton offOnBtn = ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnOffOn");
+			MultiButton offOnBtn = _AlarmSetupDialog.DialogMenu.GetButton("btnOffOn");
 			offOnBtn.CurrentSelectedChildIndex = 2; //unavailable
 
 			SetButtonImages(offOnBtn);
 
-			MultiButton upperBtn = ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnSetUpper");
+			MultiButton upperBtn = _AlarmSetupDialog.DialogMenu.GetButton("btnSetUpper");
 			upperBtn.AdditionalButtonText = string.Empty;
 
 			SetButtonImages(upperBtn);
 
-			MultiButton lowerBtn = ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnSetLower");
+			MultiButton lowerBtn = _AlarmSetupDialog.DialogMenu.GetButton("btnSetLower");
 			lowerBtn.AdditionalButtonText = string.Empty;
 
 			SetButtonImages(lowerBtn);
 
-			MultiButton sliderBtn = ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("sldSetDelay");
+			MultiButton sliderBtn = _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
 			sliderBtn.AdditionalButtonText = string.Empty;
 
 			SetButtonImages(sliderBtn);
 
-			MultiButton noDataBtn = ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnNoData");
+			MultiButton noDataBtn = _AlarmSetupDialog.DialogMenu.GetButton("btnNoData");
 			noDataBtn.AdditionalButtonText = string.Empty;
 
 			SetButtonImages(noDataBtn);
 
 			// disable upper, lower, delay, noData until alarm selected
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnSetUpper", false);
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnSetLower", false);
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "sldSetDelay", false);
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData", false);
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible", false);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnSetUpper", false);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnSetLower", false);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "sldSetDelay", false);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData", false);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible", false);
 		}
 
 		private void SetButtonImages(MultiButton button)
@@ -662,7 +662,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 				MultiButton sldDelayBtn = null;	
 
-				sldDelayBtn	= ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("sldSetDelay");
+				sldDelayBtn	= _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
 				if (settableDelay)
 				{
 					sldDelayBtn.AdditionalButtonText = GetCurrentAlarmSetting("Delay").ToString();
@@ -679,7 +679,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 				MultiButton noDataBtn	= null;	
 
-				noDataBtn	= ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnNoData");
+				noDataBtn	= _AlarmSetupDialog.DialogMenu.GetButton("btnNoData");
 				if (setNoDataSettable)
 				{
 					noDataBtn.AdditionalButtonText = GetCurrentAlarmSetting("AlarmIfNoData").ToString();
@@ -692,10 +692,10 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 
 				// enable or disable delay and noData buttons
-				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "sldSetDelay",	settableDelay);
-				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData",		setNoDataSettable);
+				SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "sldSetDelay",	settableDelay);
+				SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData",		setNoDataSettable);
 
-				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible",		true);
+				SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible",		true);
 	
 			}
 			else
@@ -705,35 +705,35 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				setNoData			= string.Empty;
 
 				// clear upper and lower settings
-				((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnSetUpper").AdditionalButtonText = string.Empty;
-				((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnSetLower").AdditionalButtonText = string.Empty;
+				_AlarmSetupDialog.DialogMenu.GetButton("btnSetUpper").AdditionalButtonText = string.Empty;
+				_AlarmSetupDialog.DialogMenu.GetButton("btnSetLower").AdditionalButtonText = string.Empty;
 
 				// get delay
-				((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("sldSetDelay").AdditionalButtonText = string.Empty;
+				_AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay").AdditionalButtonText = string.Empty;
 
 				//get audible
-				((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnAudible").AdditionalButtonText = string.Empty;
+				_AlarmSetupDialog.DialogMenu.GetButton("btnAudible").AdditionalButtonText = string.Empty;
 
 				// disable upper, lower, delay, noData
-				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnSetUpper", false);
-				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnSetLower", false);
-				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "sldSetDelay",	false);
-				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData",		false);
+				SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnSetUpper", false);
+				SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnSetLower", false);
+				SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "sldSetDelay",	false);
+				SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData",		false);
 
-				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible", false);
+				SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible", false);
 
 			}
 
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn",		setting);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn",		setting);
 
 			bool enableBtnOffOn	= 	(setting == "Y" || setting == "N") ? true : false;
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn",		enableBtnOffOn);
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData",		setNoData);
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible",		AudibleSetting);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn",		enableBtnOffOn);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData",		setNoData);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible",		AudibleSetting);
 			
 			// Clear the dialog's sub-nav on grid selection change
-			if (((NavDialog)_AlarmSetupDialog).DialogMenu.HasSubpanel)
-				((NavDialog)_AlarmSetupDialog).DialogMenu.RemoveSubpanel();
+			if (_AlarmSetupDialog.DialogMenu.HasSubpanel)
+				_AlarmSetupDialog.DialogMenu.RemoveSubpanel();
 
 		}
 
@@ -853,7 +853,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 				if (UpdateAlarmConfigurationDataSet("AlarmOn", selection))
  				{	
-					SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn", selection);
+					SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn", selection);
 
 				} 
 
@@ -947,7 +947,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
     
             if (selection != null && _AlarmSetupDialog != null && _CurrentlySelectedAlarmID == "Anchor")
             {    
-				SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn", selection);
+				SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn", selection);
 									
 				string onOff = (selection == "Y") ? LT.Get("On") : LT.Get("Off");		
 								
@@ -1302,7 +1302,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		private void DoSetDelaySave(object sender, MultiChangedEventArgs e)
 		{
 			
-			MultiButton multiButton =  ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("sldSetDelay");
+			MultiButton multiButton =  _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
 
 			int delayvalue	= (int)multiButton.SliderValue;
 
@@ -1324,10 +1324,10 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			object value = GetCurrentAlarmSetting("Delay");
 
 			// delay uses the multi button slider
-			MultiButton currentDelayButton =  ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("sldSetDelay");
+			MultiButton currentDelayButton =  _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
 						
 			currentDelayButton.AdditionalButtonText = value.ToString();
-			currentDelayButton.SliderValue = (float)(int)value;
+			currentDelayButton.SliderValue = (int)value;
 
 		}
 
@@ -1336,7 +1336,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			// if slider has closed, ignore
 			if (SliderStillActive(e))
 			{					
-				MultiButton multiButton =  ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("sldSetDelay");
+				MultiButton multiButton =  _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
 				int delayvalue = (int)multiButton.SliderValue;
 				
 				multiButton.AdditionalButtonText = delayvalue.ToString();
@@ -1354,7 +1354,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		{
 			// save the delay, then close the popup and go back to the main dialog
 
-			MultiButton multiButton =  ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("sldSetDelay");
+			MultiButton multiButton =  _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
 
 			int delayvalue	= (int)multiButton.SliderValue;
 
@@ -1376,7 +1376,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				string selection = GetSelectionString(setNoData);
 				if (UpdateAlarmConfigurationDataSet("AlarmIfNoData", selection))
 				{	
-					SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData", selection);
+					SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData", selection);
 				}
 				
 				
@@ -1399,7 +1399,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 					string AudibleSetting			= (string)GetCurrentAlarmSetting("AudibleSetting");
 
 					// update gui with saved value
-					SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible",		AudibleSetting);
+					SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible",		AudibleSetting);
 				}
 			}
 
@@ -1431,7 +1431,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		{
 			object value =  GetCurrentAlarmSetting("Delay");
  
-			MultiButton multiButton =  ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("sldSetDelay");
+			MultiButton multiButton =  _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
 			multiButton.AdditionalButtonText = value.ToString(); 
 
 			
@@ -1470,7 +1470,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		{
 			IUnitConversionInformation unitInfo = NauticalFormatProvider.Instance.GetUnitInfo("DistanceSmall");
 		
-			double? valueToStore =  (double?)unitInfo.ConvertToInvariant(valueToConvert);
+			double? valueToStore =  unitInfo.ConvertToInvariant(valueToConvert);
 		
 			return valueToStore;
 		}
@@ -1485,7 +1485,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			
 				IUnitConversionInformation unitInfo = NauticalFormatProvider.Instance.GetUnitInfo(channel.MeasurementType);
 			
-				double? valueToStore =  (double?)unitInfo.ConvertToInvariant(valueToConvert);
+				double? valueToStore =  unitInfo.ConvertToInvariant(valueToConvert);
 			
 				return valueToStore;
 			}
@@ -1495,7 +1495,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		private double? GetValueInCurrentDistanceSmallUnits(double valueToConvert)
 		{
 			IUnitConversionInformation unitInfo = NauticalFormatProvider.Instance.GetUnitInfo("DistanceSmall");
-			double? valueToPresent =  new double?(Convert.ToDouble(unitInfo.ConvertFromInvariant(valueToConvert)));
+			double? valueToPresent =  new double?(unitInfo.ConvertFromInvariant(valueToConvert));
 			return valueToPresent;
 		}
 
@@ -1505,7 +1505,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			{
 				IClientChannel channel = ClientChannelHandler.Instance.ClientChannels.GetChannelID(this._CurrentlySelectedAlarmID);
 				IUnitConversionInformation unitInfo = NauticalFormatProvider.Instance.GetUnitInfo(channel.MeasurementType);				
-				double valueToPresent = Convert.ToDouble((unitInfo.ConvertFromInvariant(valueToConvert)));
+				double valueToPresent = unitInfo.ConvertFromInvariant(valueToConvert);
 				
 				return new double?(valueToPresent);
 			}
@@ -1521,7 +1521,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			string upperSettable		= (string)GetCurrentAlarmSetting("UpperSettable");
 			bool settableUpper				= upperSettable == "Y" ? true : false;
 
-			btn							= ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnSetUpper");
+			btn							= _AlarmSetupDialog.DialogMenu.GetButton("btnSetUpper");
 			
 			if (settableUpper)
 			{
@@ -1542,7 +1542,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			string lowerSettable		= (string)GetCurrentAlarmSetting("LowerSettable");
 			bool settableLower				= lowerSettable == "Y" ? true : false;
 
-			btn							= ((NavDialog)_AlarmSetupDialog).DialogMenu.GetButton("btnSetLower");
+			btn							= _AlarmSetupDialog.DialogMenu.GetButton("btnSetLower");
 			
 			if (settableLower)
 			{
@@ -1559,8 +1559,8 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			}
 			
 			// enable or disable upper and lower buttons
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnSetUpper",	settableUpper);
-			SetDialogButtonState((NavDialog)_AlarmSetupDialog, "AlarmSetupPanel", "btnSetLower",	settableLower);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnSetUpper",	settableUpper);
+			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnSetLower",	settableLower);
 		}
 
 
@@ -1634,7 +1634,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		{
                           
 			_AlarmConfiguration = DataCache.Instance.GetDataSet(typeof(AlarmConfiguration), true) as AlarmConfiguration;
-			_UserSettableAlarms = new DataView((System.Data.DataTable)_AlarmConfiguration.Alarm,_FilterString, "AlarmName ASC", DataViewRowState.CurrentRows);
+			_UserSettableAlarms = new DataView(_AlarmConfiguration.Alarm,_FilterString, "AlarmName ASC", DataViewRowState.CurrentRows);
 		}
 		#endregion
 		
@@ -1796,11 +1796,11 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		{
 			if (_grid.SelectedRowCodes().Length == 0)
 			{
-				((NavDialog)this).DialogMenu.GetButton("btnAcknowledge").State = ButtonState.Unavailable;
+				DialogMenu.GetButton("btnAcknowledge").State = ButtonState.Unavailable;
 				return;
 			}
 
-			((NavDialog)this).DialogMenu.GetButton("btnAcknowledge").State = ButtonState.Valid;
+			DialogMenu.GetButton("btnAcknowledge").State = ButtonState.Valid;
 		}
 		#endregion
 

@@ -382,8 +382,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
         {
             if (this.InvokeRequired)
             {
-                DoAlarmStateChangeDel threadSafeCint = new DoAlarmStateChangeDel(CallDoAlarmStateChange);
-                Invoke(threadSafeCint, alarmID, state, alarmLevel, message, alarmValues, alarmUnits, userSettable);
+                Invoke(new DoAlarmStateChangeDel(CallDoAlarmStateChange), alarmID, state, alarmLevel, message, alarmValues, alarmUnits, userSettable);
                 return;
             }
             CallDoAlarmStateChange(alarmID, state, alarmLevel, message, alarmValues, alarmUnits, userSettable);

@@ -571,7 +571,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 					alarmSettings[1] = unit;
 
 					string on = (string)alarm["AlarmOn"] == "Y" ? LT.Get("On") : (string)alarm["AlarmOn"] == "N" ? LT.Get("Off") : string.Empty;
-					alarmSettings[2] = string.Format("{0}",on);
+					alarmSettings[2] = on;
 					_AlarmSetupDialog.GridAddRow(alarmID, alarmSettings);
 
 				}
@@ -660,9 +660,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				string delaySettable		= (string)GetCurrentAlarmSetting("DelaySettable");
 				bool settableDelay				= delaySettable == "Y" ? true : false;
 
-				MultiButton sldDelayBtn = null;	
-
-				sldDelayBtn	= _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
+				MultiButton sldDelayBtn	= _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
 				if (settableDelay)
 				{
 					sldDelayBtn.AdditionalButtonText = GetCurrentAlarmSetting("Delay").ToString();
@@ -677,9 +675,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 				bool setNoDataSettable		= noDataSettable == "Y" ? true : false;
 
-				MultiButton noDataBtn	= null;	
-
-				noDataBtn	= _AlarmSetupDialog.DialogMenu.GetButton("btnNoData");
+				MultiButton noDataBtn	= _AlarmSetupDialog.DialogMenu.GetButton("btnNoData");
 				if (setNoDataSettable)
 				{
 					noDataBtn.AdditionalButtonText = GetCurrentAlarmSetting("AlarmIfNoData").ToString();
@@ -1158,9 +1154,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		/// <param name="e"></param>
 		private			void DoLowerboundOK				(object sender, EventArgs e)
 		{
-			MultiButton setMultiButton			= (MultiButton)sender;
-			string val							= _lower.ToString();
-			UpdateLowerbound(val);			
+			UpdateLowerbound(_lower.ToString());
 		}
 
 		#endregion
@@ -1258,9 +1252,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		/// <param name="e"></param>
 		private	void DoUpperboundOK				(object sender, EventArgs e)
 		{
-			MultiButton setMultiButton			= (MultiButton)sender;
-			string val							= _upper.ToString();
-			UpdateUpperbound(val);
+			UpdateUpperbound(_upper.ToString());
 		}
 		#endregion DoSetUpper
 
@@ -1470,9 +1462,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		{
 			IUnitConversionInformation unitInfo = NauticalFormatProvider.Instance.GetUnitInfo("DistanceSmall");
 		
-			double? valueToStore =  unitInfo.ConvertToInvariant(valueToConvert);
-		
-			return valueToStore;
+			return unitInfo.ConvertToInvariant(valueToConvert);
 		}
 
 		private double? GetInvariantValue(double valueToConvert)
@@ -1485,9 +1475,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			
 				IUnitConversionInformation unitInfo = NauticalFormatProvider.Instance.GetUnitInfo(channel.MeasurementType);
 			
-				double? valueToStore =  unitInfo.ConvertToInvariant(valueToConvert);
-			
-				return valueToStore;
+				return unitInfo.ConvertToInvariant(valueToConvert);
 			}
 			return new double?();
 		}
@@ -1495,8 +1483,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 		private double? GetValueInCurrentDistanceSmallUnits(double valueToConvert)
 		{
 			IUnitConversionInformation unitInfo = NauticalFormatProvider.Instance.GetUnitInfo("DistanceSmall");
-			double? valueToPresent =  new double?(unitInfo.ConvertFromInvariant(valueToConvert));
-			return valueToPresent;
+			return unitInfo.ConvertFromInvariant(valueToConvert);
 		}
 
 		private double? GetValueInCurrentUnits(double valueToConvert)
@@ -1505,9 +1492,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			{
 				IClientChannel channel = ClientChannelHandler.Instance.ClientChannels.GetChannelID(this._CurrentlySelectedAlarmID);
 				IUnitConversionInformation unitInfo = NauticalFormatProvider.Instance.GetUnitInfo(channel.MeasurementType);				
-				double valueToPresent = unitInfo.ConvertFromInvariant(valueToConvert);
-				
-				return new double?(valueToPresent);
+				return unitInfo.ConvertFromInvariant(valueToConvert);
 			}
 			return new double?();
 		}
@@ -1687,8 +1672,6 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 				if (alarmLogCount > 0)
 				{
-					object systemDateFormat = SetupProperties.GlobalProperties.Instance.SystemDateFormat;
-
 					DateTime alarmTriggeredDateTime;
 
 					// current index is the last element in the list that we need to display

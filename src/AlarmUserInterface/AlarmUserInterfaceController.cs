@@ -159,10 +159,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			AttributeSetting userSettable
 			)
 		{
-			AlarmStateChangeDelegate d 
-				= new AlarmStateChangeDelegate(CallAlarmStateChange);
-
-			SingletonApplicationContext.Invoke(d, true,
+			SingletonApplicationContext.Invoke(new AlarmStateChangeDelegate(CallAlarmStateChange), true,
 				new object[]
 					{
 						alarmID, majorVisualNotification,
@@ -386,8 +383,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 					string alarmID = (string)row["AlarmID"];
 											
 					string alarmMessageID = (string)row["AlarmMessageID"];
-					string alarmValsAsStringArray = (string)row["AlarmValues"];
-					string[] alarmVals = alarmValsAsStringArray.Split(new char[] { '|' });
+					string[] alarmVals = ((string)row["AlarmValues"]).Split(new char[] { '|' });
 
 					AlarmConfiguration.AlarmRow alarmRow
 						= alarmConfigurationSet.Alarm.FindByAlarmID(alarmID);

@@ -171,7 +171,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
             if (_alarmID != null)
             {
                 string iconId = GetIconId();
-                using (Bitmap icon = ImageLoader.IL.GetBitmap(_iconPathBase + ".AlarmIcons." + iconId + ".jpg"))
+                using (Bitmap icon = ImageLoader.IL.GetBitmap(_iconPathBase + AlarmUserInterfaceConstants.IMAGE_PATH_BASE + iconId + AlarmUserInterfaceConstants.IMAGE_FILE_EXTENSION))
                 {
                     if (icon != null)
                     {

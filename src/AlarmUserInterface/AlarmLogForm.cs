@@ -1657,7 +1657,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				// Keep a reference to the dataset - this prevents the dataset from being removed
 				// from the internal cache while we are using it
 		
-				AlarmLog alarmLog	= (AlarmLog) DataCache.Instance.GetDataSet("Torrimex.Obdatra.Data.GlobalData.AlarmLog", true);
+				AlarmLog alarmLog	= (AlarmLog) DataCache.Instance.GetDataSet(typeof(AlarmLog), true);
 
 				string filterstring = (_currentFilter == AlarmLogFilter.New) ? "AlarmState = 'Triggered'" : string.Empty; 
 

@@ -66,7 +66,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			// the base path for the image resources
 			_iconPathBase = AppSettingsHelper.ImageResourceBasePath;
 
-			this._defaultIcon = new Bitmap(Torrimex.Obdatra.Common.ImageLoader.IL.GetBitmap(_iconPathBase + ".AlarmIcons.UnknownAlarm.jpg"), this.Size);
+			this._defaultIcon = new Bitmap(Torrimex.Obdatra.Common.ImageLoader.IL.GetBitmap(_iconPathBase + AlarmUserInterfaceConstants.IMAGE_PATH_BASE + "UnknownAlarm" + AlarmUserInterfaceConstants.IMAGE_FILE_EXTENSION), this.Size);
 		}
 
 		private string GetIconId(string alarmID)
@@ -93,7 +93,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 					try
 					{
-						using (Bitmap loadedIcon = Torrimex.Obdatra.Common.ImageLoader.IL.GetBitmap(_iconPathBase + ".AlarmIcons." + iconId + ".jpg"))
+						using (Bitmap loadedIcon = Torrimex.Obdatra.Common.ImageLoader.IL.GetBitmap(_iconPathBase + AlarmUserInterfaceConstants.IMAGE_PATH_BASE + iconId + AlarmUserInterfaceConstants.IMAGE_FILE_EXTENSION))
 						{
 							alarmIcon = new Bitmap(loadedIcon, this.Size);
 						}

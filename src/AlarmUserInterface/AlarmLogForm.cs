@@ -658,7 +658,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 				// get delay - true if settable
 				string delaySettable		= (string)GetCurrentAlarmSetting("DelaySettable");
-				bool settableDelay				= delaySettable == "Y" ? true : false;
+				bool settableDelay				= delaySettable == "Y";
 
 				MultiButton sldDelayBtn	= _AlarmSetupDialog.DialogMenu.GetButton("sldSetDelay");
 				if (settableDelay)
@@ -673,7 +673,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 				// get noData - true if settable
 				string noDataSettable	= (string)GetCurrentAlarmSetting("AlarmIfNoDataSettable");
 
-				bool setNoDataSettable		= noDataSettable == "Y" ? true : false;
+				bool setNoDataSettable		= noDataSettable == "Y";
 
 				MultiButton noDataBtn	= _AlarmSetupDialog.DialogMenu.GetButton("btnNoData");
 				if (setNoDataSettable)
@@ -722,7 +722,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 
 			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn",		setting);
 
-			bool enableBtnOffOn	= 	(setting == "Y" || setting == "N") ? true : false;
+			bool enableBtnOffOn	= 	setting == "Y" || setting == "N";
 			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnOffOn",		enableBtnOffOn);
 			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnNoData",		setNoData);
 			SetDialogButtonState(_AlarmSetupDialog, "AlarmSetupPanel", "btnAudible",		AudibleSetting);
@@ -823,7 +823,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			// This assumed that the correct button 
 			//  has been previously identified
 
-			if (enable == true)
+			if (enable)
 			{
 				button.State = ButtonState.Valid;
 			}
@@ -1504,7 +1504,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			// get upper chosen settings - converted to user's unit type
 
 			string upperSettable		= (string)GetCurrentAlarmSetting("UpperSettable");
-			bool settableUpper				= upperSettable == "Y" ? true : false;
+			bool settableUpper				= upperSettable == "Y";
 
 			btn							= _AlarmSetupDialog.DialogMenu.GetButton("btnSetUpper");
 			
@@ -1525,7 +1525,7 @@ namespace Torrimex.Obdatra.AlarmUserInterface
 			// get lower chosen settings - converted to user's unit type
 			
 			string lowerSettable		= (string)GetCurrentAlarmSetting("LowerSettable");
-			bool settableLower				= lowerSettable == "Y" ? true : false;
+			bool settableLower				= lowerSettable == "Y";
 
 			btn							= _AlarmSetupDialog.DialogMenu.GetButton("btnSetLower");
 			
